@@ -60,12 +60,12 @@ namespace RaltaBex
                         string title = order.title;
                         string fileName = Path.GetFileName(title);
                         string path = Program.SavePath + @"\" + fileName;
-                        byte[] data = Convert.FromBase64String(order.content);
+                        byte[] data = Convert.FromBase64String((string)order.content);
                         if (type == "raw")
                         {
                             RawPrint.IPrinter printer = new RawPrint.Printer();
                             var ms = new MemoryStream(data);
-                            printer.PrintRawStream(order.printer, ms, path, false);
+                            printer.PrintRawStream((string)order.printer, ms, path, false);
                         }
                         else
                         {

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Configuration;
+using System.Diagnostics;
 using System.Drawing.Printing;
 using System.IO;
 using System.Linq;
@@ -70,6 +71,18 @@ namespace RaltaBex.Tests
 
         static void Run() => new MainClass().Execute(null);
 
+        static void WaitFor(Func<bool> condition)
+        {
+            for (int i = 0; i < 100 && !condition(); i++) Thread.Sleep(200);
+            Assert.True(condition());
+        }
+
+        static bool Printed(string printer, byte[] data)
+        {
+            string output = "/tmp/printers/" + printer;
+            return File.Exists(output) && File.ReadAllBytes(output).SequenceEqual(data);
+        }
+
         [Fact]
         public void RegistersOnlyWhenPrintersChange()
         {
@@ -83,6 +96,44 @@ namespace RaltaBex.Tests
             Assert.Equal(Program.DeviceId, (string)computer["hash"]);
             Assert.Equal(Environment.MachineName, (string)computer["name"]);
             Assert.Equal(PrinterSettings.InstalledPrinters.Cast<string>().OrderBy(p => p), computer["printers"].Values<string>().OrderBy(p => p));
+            Assert.Equal(2, server.Fetches);
+        }
+
+        [Fact]
+        public void RawJobReachesPrinterUnchanged()
+        {
+            byte[] data = Guid.NewGuid().ToByteArray();
+            server.Jobs.Enqueue(new { type = "raw", title = "label.zpl", printer = "Labels", content = Convert.ToBase64String(data) });
+            Run();
+            WaitFor(() => Printed("Labels", data));
+        }
+
+        [Fact]
+        public void DocumentJobIsPrintedBySumatraAndDeleted()
+        {
+            byte[] data = System.Text.Encoding.ASCII.GetBytes("%PDF-1.1 " + Guid.NewGuid());
+            server.Jobs.Enqueue(new { type = "pdf", title = "doc.pdf", printer = "Office", content = Convert.ToBase64String(data) });
+            string directory = AppDomain.CurrentDomain.BaseDirectory;
+            using (Process agent = Process.Start(new ProcessStartInfo("mono", "RaltaBex.exe") { WorkingDirectory = directory, UseShellExecute = false }))
+            {
+                try
+                {
+                    WaitFor(() => Printed("Office", data));
+                    WaitFor(() => !File.Exists(Path.Combine(Program.SavePath, "doc.pdf")));
+                }
+                finally
+                {
+                    agent.Kill();
+                }
+            }
+        }
+
+        [Fact]
+        public void BadTitleIsRefusedAndNextRunFetches()
+        {
+            server.Jobs.Enqueue(new { type = "pdf", title = "..", printer = "Office", content = "" });
+            Assert.Throws<InvalidDataException>(() => Run());
+            Run();
             Assert.Equal(2, server.Fetches);
         }
     }
