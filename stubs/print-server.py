@@ -1,7 +1,7 @@
 #!/usr/bin/env python3
 """Stand-in for the print server: logs each POST /computer; POST /getjobs/<hash> queues its JSON body as a job,
-GET /getjobs/<hash> answers the oldest queued job (200) or 204. Port: first argument, default 8080."""
-import collections, http.server, sys
+GET /getjobs/<hash> answers the oldest queued job (200) or 204."""
+import collections, http.server
 
 jobs = collections.defaultdict(collections.deque)
 
@@ -27,4 +27,4 @@ class Handler(http.server.BaseHTTPRequestHandler):
         pass
 
 
-http.server.ThreadingHTTPServer(("localhost", int(sys.argv[1]) if sys.argv[1:] else 8080), Handler).serve_forever()
+http.server.ThreadingHTTPServer(("localhost", 8080), Handler).serve_forever()
