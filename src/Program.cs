@@ -23,9 +23,8 @@ namespace RaltaBex
         public static int seconds = 0;
         public Task Execute(IJobExecutionContext context)
         {
-            if (count == 0)
+            if (Interlocked.CompareExchange(ref count, 1, 0) == 0)
             {
-                Interlocked.Increment(ref count);
                 try
                 {
                     if (seconds % 10 == 0)
