@@ -13,7 +13,7 @@ namespace RawPrint
     {
         public void PrintRawStream(string printer, Stream stream, string documentName, bool paused)
         {
-            var info = new ProcessStartInfo("lp", "-d \"" + printer + "\" -o raw -t \"" + documentName + "\"" + (paused ? " -H hold" : ""));
+            var info = new ProcessStartInfo("lp", "-d \"" + printer + "\" -o raw -t \"" + documentName + "\"");
             info.UseShellExecute = false;
             info.RedirectStandardInput = true;
             using (Process lp = Process.Start(info))
