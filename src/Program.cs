@@ -40,7 +40,7 @@ namespace RaltaBex
                             dynamic body = new Newtonsoft.Json.Linq.JObject();
                             body.hash = Program.DeviceId;
                             body.name = Environment.MachineName;
-                            body.printers = new Newtonsoft.Json.Linq.JArray(Program.printers as object);
+                            body.printers = new Newtonsoft.Json.Linq.JArray(Program.printers);
 
                             Functions.API("computer", RestSharp.Method.POST, body);
                         }
@@ -63,8 +63,7 @@ namespace RaltaBex
                         if (type == "raw")
                         {
                             RawPrint.IPrinter printer = new RawPrint.Printer();
-                            var ms = new MemoryStream(data);
-                            printer.PrintRawStream((string)order.printer, ms, path, false);
+                            printer.PrintRawStream((string)order.printer, new MemoryStream(data), path, false);
                         }
                         else
                         {
@@ -90,7 +89,7 @@ namespace RaltaBex
                             process.StartInfo.CreateNoWindow = true;
                             process.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
 
-                            process.StartInfo.Arguments = "-print-to \"" + printerArgument + "\" -exit-when-done \"" + path + "\" -silent -print-settings " + config + "";
+                            process.StartInfo.Arguments = "-print-to \"" + printerArgument + "\" -exit-when-done \"" + path + "\" -silent -print-settings " + config;
                             process.Start();
                             process.WaitForExit();
                             process.Close();
