@@ -79,8 +79,8 @@ namespace RaltaBex
                             }
 
                             string ConfigKey = order.printer;
-                            string config = ConfigurationManager.AppSettings[ConfigKey] != null ? ConfigurationManager.AppSettings[ConfigKey] : "scale";
-                            string printerArgument = ConfigKey != null ? ConfigKey.Replace("\"", "") : ConfigKey;
+                            string config = ConfigurationManager.AppSettings[ConfigKey] ?? "scale";
+                            string printerArgument = ConfigKey?.Replace("\"", "");
 
 
                             Process process = new Process();
